@@ -1,0 +1,18 @@
+using System.ComponentModel;
+using Selmevex.Core.Component.UI.Interfaces.DataObjects;
+using Selmevex.Core.Framework.Utility;
+
+namespace Selmevex.Core.Component.UI.Implementation.DataObjects
+{
+    public class VirtualSupplementalGeometryFolderTreeObject : VirtualFolderTreeObject
+    {
+        public VirtualSupplementalGeometryFolderTreeObject(ITreeObject parentTreeObject, int id, ISynchronizeInvoke uiObject) :
+            base(parentTreeObject, id, uiObject, 15)
+        {
+            // Nothing to do
+        }
+
+        public override EntityType CadEntityType => EntityType.igSuppGeom;
+        public override string DisplayName => "Supplemental Geometry";
+    }
+}
