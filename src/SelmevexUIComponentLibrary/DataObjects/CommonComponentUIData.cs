@@ -3,6 +3,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
+	using Selmevex.Core.Component.UI.Interfaces;
 	using Selmevex.Core.Framework.CommandSets;
 	using Selmevex.Core.Framework.Documents;
 	using Selmevex.Core.Framework.Documents.Script;
