@@ -78,7 +78,7 @@ namespace Selmevex.Core.Framework.Documents
             }
 
             OccurrenceAdded?.Invoke(this, new EntityIdEventArgs(occurrence.Id));
-            foreach (var child in (instance.ReferencedEntity as CadAssembly)?.Instances ?? Enumerable.Empty<ICadInstance>())
+            foreach (var child in (instance.ReferencedEntity as CadAssembly)?.Instances.ToList() ?? Enumerable.Empty<ICadInstance>())
             {
                 AddOccurrences(occurrence, child);
             }
