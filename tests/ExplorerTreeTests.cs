@@ -59,6 +59,8 @@ namespace Selmevex.Core.Component.UI.Tests
         {
             var explorer = new Explorer();
             var document = explorer.Document;
+            var changes = new List<ListChangedType>();
+            explorer.Rows.ListChanged += (sender, e) => changes.Add(e.ListChangedType);
 
             var washer = document.AddInstance(explorer.Frame, document.AddPart("Washer", 2, 20, Explorer.Box(0.1, 0.1)), "Washer-1");
             document.RemoveOccurrence(explorer.Gdt);
@@ -68,6 +70,7 @@ namespace Selmevex.Core.Component.UI.Tests
             Assert.DoesNotContain(explorer.Rows, row => row is VirtualGdtFolderTreeObject);
             Assert.Contains(explorer.Rows, row => row is VirtualViewsFolderTreeObject);
             Assert.Equal(8, explorer.Provider.NodeCount);
+            Assert.Equal(new[] { ListChangedType.ItemAdded, ListChangedType.ItemDeleted, ListChangedType.ItemDeleted }, changes);
 
             var other = new Explorer();
 

@@ -48,7 +48,7 @@ namespace Selmevex.Core.Component.UI.Tests
             Assert.Equal(plate.Fingerprint, boltSettings.ReferencedPart);
             Assert.True(boltSettings.ReferencedPartChanged);
             Assert.True(mapper.GetSettingsForTreeObject(explorer.Row(explorer.Frame), map).CollapseAssembly);
-            Assert.Equal(plate.Fingerprint, mapper.GetOriginalReferenceFingerprintForInstance(explorer.Bolt1.Instance, recipe, document));
+            Assert.Equal(explorer.Bolt1.DagComponent.Fingerprint, mapper.GetOriginalReferenceFingerprintForInstance(explorer.Bolt1.Instance, recipe, document));
         }
 
         [Fact]

@@ -48,6 +48,25 @@ namespace Selmevex.Core.Component.UI.Tests
         }
 
         [Fact]
+        public void FacesOfOnePartOnTwoOccurrencesAreKeptApart()
+        {
+            var selection = new BasicSelection();
+            var assembly = new SelectedItem(EntityType.ASSEMBLY, 1);
+            selection.Add(assembly);
+            selection.Add(new SelectedFaceItem(6, 2, 3));
+            selection.Add(new SelectedFaceItem(5, 2, 3));
+            Assert.Equal(3, selection.Count);
+
+            selection.Deselect(new ISelectedItem[] { new SelectedFaceItem(5, 2, 3) });
+            Assert.Equal(assembly, selection.LastItemAdded);
+            Assert.True(selection.ContainsFaceItemOnPart(2, 3));
+
+            selection.RemoveFaceItemOnPart(2, 3);
+            Assert.False(selection.ContainsFaceItemOnPart(2));
+            Assert.Equal(1, selection.Count);
+        }
+
+        [Fact]
         public void InvalidItemsAreRefused()
         {
             var selection = new BasicSelection();
@@ -90,6 +109,10 @@ namespace Selmevex.Core.Component.UI.Tests
             selection.Cleanup(new[] { 7 });
             Assert.Equal(0, selection.Count);
             Assert.Equal(3, events.Count);
+
+            selection.MakeCurrentSelection(new ISelectedItem[] { assembly, part, part });
+            selection.Cleanup(new[] { 5 });
+            Assert.Equal(assembly, selection.LastItemAdded);
         }
 
         [Fact]
@@ -158,6 +181,7 @@ namespace Selmevex.Core.Component.UI.Tests
             Assert.Equal(rich.GetComponents(), rich.GetEntities(StandardDynamicObjectTypes.ComponentType.Id));
             Assert.Equal(new[] { ((ICadGdtOccurrence)explorer.Gdt).Gdt }, rich.GetGdt());
             Assert.Equal(new[] { explorer.Gdt }, rich.GetGdtOccurrences());
+            Assert.False(new RichSelection(explorer.Selection, explorer.Document, null).IsAnyQuerySelected);
         }
 
         [Fact]

@@ -133,7 +133,7 @@ namespace Selmevex.Core.Component.UI.Tests
 
         [Theory]
         [InlineData(ECadCommandType.SetAssemblyStateInstanceAttributes, ExplorerImages.SetAttributesSticker, ActionFlags.SetAttributes)]
-        [InlineData(ECadCommandType.SetAssemblyStateComponentAttributesAttribute, ExplorerImages.SetAttributesSticker, ActionFlags.Rename)]
+        [InlineData(ECadCommandType.SetAssemblyStateComponentAttributesAttribute, ExplorerImages.SetAttributesSticker, ActionFlags.SetAttributes)]
         [InlineData(ECadCommandType.SetAssemblyStateSuppression, ExplorerImages.SuppressSticker, ActionFlags.Suppress)]
         [InlineData(ECadCommandType.SetAssemblyStateRepresentation, ExplorerImages.ExplicitSticker, ActionFlags.SetRepresentation)]
         [InlineData(ECadCommandType.RestructureProduct, ExplorerImages.ReorganizeSticker, ActionFlags.Reorganize)]

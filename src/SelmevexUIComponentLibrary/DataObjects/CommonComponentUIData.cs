@@ -142,7 +142,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 						ICadInstance inst;
 						ICadDagComponent userDesignatedMasterComponent, originalComponent;
 						args.QueryChangeInstanceReference(out inst, out userDesignatedMasterComponent, out originalComponent);
-						return userDesignatedMasterComponent?.Fingerprint;
+						return originalComponent?.Fingerprint;
 					}
 				}
 			}
@@ -573,7 +573,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 				case ECadCommandType.SetAssemblyStateInstanceAttributesAttribute:
 					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.SetAttributes;
 				case ECadCommandType.SetAssemblyStateComponentAttributesAttribute:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.Rename;
+					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.SetAttributes;
 				// Replace Command
 				case ECadCommandType.ReplaceAssemblyComponentWithPart:
 				case ECadCommandType.ReplaceAssemblyComponentWithAssembly:

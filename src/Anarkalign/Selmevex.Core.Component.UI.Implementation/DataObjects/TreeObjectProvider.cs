@@ -88,6 +88,11 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
         {
             this.setTreeDataSourceFunction?.Invoke(null);
 
+            foreach (var treeObject in this.idNodeMap.Values)
+            {
+                treeObject.UnsubscribeFromEvents();
+            }
+
             this.treeData = new UiSyncList<ITreeObject>(this.uiSyncObject);
             this.idNodeMap = new Dictionary<int, ITreeObject>();
             this.entityIdNodeMap = new Dictionary<int, IList<ITreeObject>>();
@@ -406,6 +411,16 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
                 if (component != null)
                 {
                     this.RemoveTreeObjectFromEntityIdMap(component.Id, treeObject);
+                }
+
+                // Unmap the GD&T, supplemental geometry, view or body entity id of a child
+                var childEntity = (ICadEntity)(treeObject.DataObject as ICadGdtOccurrence)?.Gdt
+                    ?? (treeObject.DataObject as ICadSupplementalGeometryOccurrence)?.SupplementalGeometry
+                    ?? (treeObject.DataObject as ICadViewOccurrence)?.View
+                    ?? (treeObject.DataObject as ICadBodyOccurrence)?.Body;
+                if (childEntity != null)
+                {
+                    this.RemoveTreeObjectFromEntityIdMap(childEntity.Id, treeObject);
                 }
 
                 // Always unmap the tree object's own entity id

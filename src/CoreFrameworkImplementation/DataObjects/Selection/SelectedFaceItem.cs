@@ -25,7 +25,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
         public override bool Equals(object obj)
         {
             if (obj is SelectedFaceItem item)
-                return (item.EntityId == this.EntityId || item.ParentOccurrenceId == this.ParentOccurrenceId) && item.Pid == this.Pid;
+                return item.EntityId == this.EntityId && item.ParentOccurrenceId == this.ParentOccurrenceId && item.Pid == this.Pid;
             else
                 return false;
         }

@@ -350,7 +350,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
 			foreach (var itemToRemove in itemsToRemove)
 			{
 				fastSelectedItems.Remove(itemToRemove);
-				if (ReferenceEquals(itemToRemove, lastItemAdded))
+				if (Equals(itemToRemove, lastItemAdded))
 				{
 					lastItemAdded = null;
 				}
@@ -360,7 +360,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
 
 		private void RemoveItemFromPartIdMap(ISelectedItem item)
 		{
-			if (item.HasFaceInfo)
+			if (item.HasFaceInfo && !fastSelectedItems.Keys.Any(SearchForFaceItemByPart(item.ParentOccurrenceId, item.Pid)))
 			{
 				Dictionary<int, ISelectedItem> dict;
 				partIdToFacePidToItemMap.TryGetValue(item.ParentOccurrenceId, out dict);
@@ -437,7 +437,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
 		private void RemoveItem(ISelectedItem item)
 		{
 			fastSelectedItems.Remove(item);
-			if (ReferenceEquals(item, lastItemAdded))
+			if (Equals(item, lastItemAdded))
 			{
 				lastItemAdded = null;
 			}
@@ -476,7 +476,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
         
 		private static Func<ISelectedItem, bool> SearchForFaceItemByPart(int partId, int facePid)
 		{
-			return item => item.ParentOccurrenceId == partId && item.Pid == facePid && item.HasFaceInfo;
+			return item => item.HasFaceInfo && item.ParentOccurrenceId == partId && item.Pid == facePid;
 		}
 
 		private static Func<ISelectedItem, bool> SearchForExactItem(ISelectedItem itemToFind)

@@ -56,7 +56,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
                     case EntityType.kMeasurementOccurrence:
                         continue;
                     case EntityType.kCommandArgs:
-                        if (recipe.GetCommandArgByActionId(item.EntityId) is IQueryCmdArgs) continue;
+                        if (recipe?.GetCommandArgByActionId(item.EntityId) is IQueryCmdArgs) continue;
                         AddIdToClean(item, idsToClean);
                         break;
                     default:

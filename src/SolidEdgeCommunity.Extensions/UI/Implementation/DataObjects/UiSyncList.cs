@@ -39,6 +39,10 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
                     }
                 }
             }
+            else
+            {
+                fireEventDelegate(args);
+            }
         }
 
         private void FireEvent(ListChangedEventArgs args)
