@@ -11,11 +11,7 @@ namespace Selmevex.Core.Framework.Documents
     {
         Visible = 0,
         Hidden = 1,
-        Invisible = Hidden,
-        HiddenWhenDimmedInMakeFlat = Hidden,
-        Partial = 2,
-        LabelOnly = Partial,
-        HiddenWhenPresentationInvisible = Partial
+        Partial = 2
     }
 
     public interface ICoreFingerprint

@@ -19,7 +19,6 @@ namespace Selmevex.Core.Framework.Utility
         COMPONENT_OCCURRENCE = kAssemblyOccurrence | kPartOccurrence,
         kGdtOccurrence = 1 << 2,
         AssemblyGdtOccurrence = kGdtOccurrence,
-        GDT_STEWPIDATA = kGdtOccurrence,
         DIMENSION_OCCURRENCE = kGdtOccurrence,
         kSupplementalGeometryOccurrence = 1 << 3,
         AssemblySuppleObject = kSupplementalGeometryOccurrence,

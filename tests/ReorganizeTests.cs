@@ -79,7 +79,7 @@ namespace Selmevex.Core.Component.UI.Tests
             var copied = mapper.GetSettingsForTreeObject(explorer.Row(explorer.Plate), map);
             var deepCopied = mapper.GetSettingsForTreeObject(explorer.Row(explorer.Frame), map);
 
-            Assert.Equal(RestructureType.Register, created.RestructureType);
+            Assert.Equal(RestructureType.Add, created.RestructureType);
             Assert.Same(explorer.Frame, created.SourceLocation);
             Assert.Equal(RestructureType.Copy, copied.RestructureType);
             Assert.Same(explorer.Bolt1, copied.SourceLocation);
@@ -131,7 +131,7 @@ namespace Selmevex.Core.Component.UI.Tests
             Assert.True(Info(explorer, new ReorganizeSettings { CollapseAssembly = true }, explorer.Row(explorer.Frame)).CollapseOptionChanged);
             Assert.True(Info(explorer, new ReorganizeSettings { CollapseAssembly = true }, explorer.Row(explorer.Frame)).SettingsAreValid);
             Assert.False(Info(explorer, new ReorganizeSettings { CollapseAssembly = true }, explorer.Row(explorer.Plate)).SettingsAreValid);
-            Assert.False(Info(explorer, new ReorganizeSettings { RestructureType = RestructureType.Register, CollapseAssembly = true }, explorer.Row(explorer.Frame)).SettingsAreValid);
+            Assert.False(Info(explorer, new ReorganizeSettings { RestructureType = RestructureType.Add, CollapseAssembly = true }, explorer.Row(explorer.Frame)).SettingsAreValid);
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Selmevex.Core.Component.UI.Tests
             var part = new SelectedItem(EntityType.OCC_PART, 5);
 
             selection.Add(part);
-            selection.Add(new SelectedChildOccurrenceItem(EntityType.GDT_STEWPIDATA, 5, 9));
+            selection.Add(new SelectedChildOccurrenceItem(EntityType.kGdtOccurrence, 5, 9));
             selection.Add(new SelectedFaceItem(5, 2, 3));
             selection.Add(part);
 

@@ -277,13 +277,13 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 				case ERestructureAction.MoveInstanceToAssembly:
 					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.Move;
 				case ERestructureAction.CopyInstanceToAssembly:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.Reference;
+					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.Copy;
 				case ERestructureAction.CreateInstance:
 					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.Add;
 
 				case ERestructureAction.CopyPart:
 				case ERestructureAction.CopyAssembly:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.AddNew;
+					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.DeepCopy;
 
 				default:
 					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.None;

@@ -19,7 +19,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
             this.parentTreeObject = parentTreeObject;
         }
         
-        public override EntityType CadEntityType { get { return EntityType.GDT_STEWPIDATA; } }
+        public override EntityType CadEntityType { get { return EntityType.kGdtOccurrence; } }
 
         public override ICadComponentOccurrence Occurrence { get { return null; } }
 

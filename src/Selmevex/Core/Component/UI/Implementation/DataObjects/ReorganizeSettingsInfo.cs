@@ -43,7 +43,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
             switch (newSettings.RestructureType)
             {
                 case RestructureType.None:
-                case RestructureType.Register:
+                case RestructureType.Add:
                     if (createAssembly)
                     {
                         SettingsAreValid = ValidateCreateAssembly(sourceObject);

@@ -103,9 +103,9 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects {
                 switch (Visibility) {
                     case EHideFlag.Visible:
                         return baseImageIndex;
-                    case EHideFlag.Invisible:
+                    case EHideFlag.Hidden:
                         return baseImageIndex + 1;
-                    case EHideFlag.LabelOnly:
+                    case EHideFlag.Partial:
                         return baseImageIndex + 2;
                 }
                 return baseImageIndex;
@@ -197,7 +197,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects {
         }
 
         public bool HasSticker {
-            get { return AppliedActionFlags != ActionFlags.NONE; }
+            get { return AppliedActionFlags != ActionFlags.None; }
         }
 
         public void SetHasActiveSticker(ECadCommandType commandType, bool hasSticker) {
@@ -210,7 +210,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects {
         }
 
         public void ClearAllStickers() {
-            AppliedActionFlags = ActionFlags.NONE;
+            AppliedActionFlags = ActionFlags.None;
         }
 
         ActionFlags AppliedActionFlags { get; set; }

@@ -378,13 +378,13 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
                 ITreeObject treeObjectToRemove = null;
                 var parentEntityId = treeObject.ParentID;
 
-                this.parentIdToChildrenMap.TryGetValue(parentEntityId, out var oIList);
+                this.parentIdToChildrenMap.TryGetValue(parentEntityId, out var siblings);
 
-                if (oIList != null)
+                if (siblings != null)
                 {
-                    oIList.Remove(treeObject);
+                    siblings.Remove(treeObject);
 
-                    if (oIList.Count == 0)
+                    if (siblings.Count == 0)
                     {
                         this.parentIdToChildrenMap.Remove(parentEntityId);
 
@@ -436,7 +436,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
         private void BuildAssemblyTreeNode(ICadOccurrence occurrence, bool isRoot = false)
         {
             ITreeObject to;
-            var drDoc = occurrence.OwnerCadDoc;
+            var ownerCadDoc = occurrence.OwnerCadDoc;
 
             if (occurrence is ICadPartOccurrence po)
             {
@@ -463,7 +463,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 
                         if (folder == null)
                         {
-                            folder = new VirtualGdtFolderTreeObject(this.GetTreeObject(go.Parent.Id), drDoc.AllocateNewId(), this.uiSyncObject);
+                            folder = new VirtualGdtFolderTreeObject(this.GetTreeObject(go.Parent.Id), ownerCadDoc.AllocateNewId(), this.uiSyncObject);
                             this.AddTreeObject(folder);
                         }
 
@@ -477,7 +477,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 
                             if (folder == null)
                             {
-                                folder = new VirtualSupplementalGeometryFolderTreeObject(this.GetTreeObject(gmo.Parent.Id), drDoc.AllocateNewId(), this.uiSyncObject);
+                                folder = new VirtualSupplementalGeometryFolderTreeObject(this.GetTreeObject(gmo.Parent.Id), ownerCadDoc.AllocateNewId(), this.uiSyncObject);
                                 this.AddTreeObject(folder);
                             }
 
@@ -491,7 +491,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 
                                 if (folder == null)
                                 {
-                                    folder = new VirtualViewsFolderTreeObject(this.GetTreeObject(vo.Parent.Id), drDoc.AllocateNewId(), this.uiSyncObject);
+                                    folder = new VirtualViewsFolderTreeObject(this.GetTreeObject(vo.Parent.Id), ownerCadDoc.AllocateNewId(), this.uiSyncObject);
                                     this.AddTreeObject(folder);
                                 }
 
@@ -505,7 +505,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 
                                     if (folder == null)
                                     {
-                                        folder = new VirtualBodiesFolderTreeObject(this.GetTreeObject(bo.Parent.Id), drDoc.AllocateNewId(), this.uiSyncObject);
+                                        folder = new VirtualBodiesFolderTreeObject(this.GetTreeObject(bo.Parent.Id), ownerCadDoc.AllocateNewId(), this.uiSyncObject);
                                         this.AddTreeObject(folder);
                                     }
 
@@ -517,7 +517,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 
                                     if (folder == null)
                                     {
-                                        folder = new VirtualOverlayTextBoxFolderTreeObject(this.GetTreeObject(otbo.Parent.Id), drDoc.AllocateNewId(), this.uiSyncObject);
+                                        folder = new VirtualOverlayTextBoxFolderTreeObject(this.GetTreeObject(otbo.Parent.Id), ownerCadDoc.AllocateNewId(), this.uiSyncObject);
                                         this.AddTreeObject(folder);
                                     }
 

@@ -43,10 +43,10 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
                     case EHideFlag.Visible:
                         return baseImageIndex;
 
-                    case EHideFlag.HiddenWhenDimmedInMakeFlat:
+                    case EHideFlag.Hidden:
                         return baseImageIndex + 1;
 
-                    case EHideFlag.HiddenWhenPresentationInvisible:
+                    case EHideFlag.Partial:
                         return baseImageIndex + 2;
                     default:
                         return baseImageIndex;

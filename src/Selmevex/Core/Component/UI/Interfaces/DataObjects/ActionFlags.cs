@@ -6,7 +6,6 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
     public enum ActionFlags
     {
         None = 0,
-        NONE = None,
         SetAttributes = 1,
         Rename = 2,
         Replace = 4,

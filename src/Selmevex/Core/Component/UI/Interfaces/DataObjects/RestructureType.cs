@@ -4,11 +4,8 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
     {
         None,
         Add,
-        Register = Add,
-        Reference,
-        Copy = Reference,
-        AddNew,
-        DeepCopy = AddNew,
+        Copy,
+        DeepCopy,
         Move,
         MoveAndComment
     }
