@@ -4,13 +4,14 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 	using System.Collections.Generic;
 	using System.Linq;
 	using Selmevex.Core.Component.UI.Interfaces;
+	using Selmevex.Core.Component.UI.Interfaces.DataObjects;
 	using Selmevex.Core.Framework.CommandSets;
 	using Selmevex.Core.Framework.Documents;
 	using Selmevex.Core.Framework.Documents.Script;
 	using Selmevex.Core.Framework.Utility;
 	using DynamicObjectModel = Selmevex.Core.Framework.DynamicObjectModel;
 
-	public class ReorganizeSettingsMapper : Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettingsMapper
+	public class ReorganizeSettingsMapper : IReorganizeSettingsMapper
 	{
 		private readonly Func<ICadProduct> getProductFunc;
 
@@ -79,7 +80,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 			}
 		}
 
-		public Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettings GetSettingsForTreeObject(Selmevex.Core.Component.UI.Interfaces.DataObjects.ITreeObject treeObject, Dictionary<int, List<IFingerprintBasedArgs>> entityIdToRestructureArgsMap)
+		public IReorganizeSettings GetSettingsForTreeObject(ITreeObject treeObject, Dictionary<int, List<IFingerprintBasedArgs>> entityIdToRestructureArgsMap)
 		{
 			// Start with a new default set of settings.
 			ReorganizeSettings reorganizeSettings = DefaultReorganizeSettings;
@@ -98,9 +99,9 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 					foreach (IRestructureProductCmdArgs args in argList)
 					{
 						// Convert the restructure action to one of our reorganize product types.
-						Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType rType = MapRestructureAction(args.RestuctureAction);
+						RestructureType rType = MapRestructureAction(args.RestuctureAction);
 
-						if (rType != Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.None)
+						if (rType != RestructureType.None)
 						{
 							reorganizeSettings.RestructureType = rType;
 							ProcessRestructureAction(reorganizeSettings, args);
@@ -152,14 +153,14 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 
 		private static ReorganizeSettings DefaultReorganizeSettings => new ReorganizeSettings
 		{
-			RestructureType = Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.None,
+			RestructureType = RestructureType.None,
 			CollapseAssembly = null,
 			SourceLocation = null,
 			ReferencedPart = null,
 			ReferencedPartChanged = false,
 		};
 
-		private void ProcessRestructureAction(Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettings settings, IRestructureProductCmdArgs args)
+		private void ProcessRestructureAction(IReorganizeSettings settings, IRestructureProductCmdArgs args)
 		{
 			switch (args.RestuctureAction)
 			{
@@ -184,19 +185,19 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 			return;
 		}
 
-		private void SetCopyAssembly(Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettings settings, IRestructureProductCmdArgs args)
+		private void SetCopyAssembly(IReorganizeSettings settings, IRestructureProductCmdArgs args)
 		{
 			ICadAssembly cadAssm = getProductFunc().FindAssemblyByFingerprint(args.CopyAssembly_SourceAssemblyFP);
 			settings.SourceLocation = cadAssm != null ? cadAssm.Occurrences.FirstOrDefault() : null;
 		}
 
-		private void SetCopyPart(Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettings settings, IRestructureProductCmdArgs args)
+		private void SetCopyPart(IReorganizeSettings settings, IRestructureProductCmdArgs args)
 		{
 			ICadPart cadPart = getProductFunc().FindPartByFingerprint(args.CopyPart_SourcePartFP);
 			settings.SourceLocation = cadPart != null ? cadPart.Occurrences.FirstOrDefault() : null;
 		}
 
-		private void SetShallowCopy(Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettings settings, IRestructureProductCmdArgs args)
+		private void SetShallowCopy(IReorganizeSettings settings, IRestructureProductCmdArgs args)
 		{
 			ICadProduct cadProd = getProductFunc();
 
@@ -207,7 +208,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 			settings.ReferencedPart = (masterPartInst != null) ? masterPartInst.ReferencedEntity.Fingerprint : null;
 		}
 
-		private void SetMoveInstance(Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettings settings, IRestructureProductCmdArgs args)
+		private void SetMoveInstance(IReorganizeSettings settings, IRestructureProductCmdArgs args)
 		{
 			ICadProduct cadProd = getProductFunc();
 
@@ -218,7 +219,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 			settings.ReferencedPart = (cadInst != null) ? cadInst.ReferencedEntity.Fingerprint : null;
 		}
 
-		private void SetCreateInstance(Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettings settings, IRestructureProductCmdArgs args)
+		private void SetCreateInstance(IReorganizeSettings settings, IRestructureProductCmdArgs args)
 		{
 			ICadAssembly cadAssm = getProductFunc().FindAssemblyByFingerprint(args.CreateInstance_DestinationAssemblyFP);
 			settings.SourceLocation = cadAssm != null ? cadAssm.Occurrences.FirstOrDefault() : null;
@@ -226,7 +227,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 			settings.ReferencedPart = args.CreateInstance_SourceComponentFP;
 		}
 
-		private static void SetCollapseAssembly(Selmevex.Core.Component.UI.Interfaces.DataObjects.IReorganizeSettings settings, Selmevex.Core.Component.UI.Interfaces.DataObjects.ITreeObject treeObject, IDictionary<int, List<IFingerprintBasedArgs>> entityIdToRestructureArgMap)
+		private static void SetCollapseAssembly(IReorganizeSettings settings, ITreeObject treeObject, IDictionary<int, List<IFingerprintBasedArgs>> entityIdToRestructureArgMap)
 		{
 			ICadAssembly cadAssembly = treeObject.Component as ICadAssembly;
 			ICadPart cadPart = treeObject.Component as ICadPart;
@@ -243,10 +244,10 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 				cadProduct);
 		}
 
-		private static IEnumerable<IFingerprintBasedArgs> GetInstanceArgList(Selmevex.Core.Component.UI.Interfaces.DataObjects.ITreeObject treeObject, IDictionary<int, List<IFingerprintBasedArgs>> entityIdToRestructureArgsMap)
+		private static IEnumerable<IFingerprintBasedArgs> GetInstanceArgList(ITreeObject treeObject, IDictionary<int, List<IFingerprintBasedArgs>> entityIdToRestructureArgsMap)
 		{
 			ICadEntity cadEntity;
-			if (treeObject is Selmevex.Core.Component.UI.Implementation.DataObjects.RootAssemblyOccurrenceTreeObject)
+			if (treeObject is RootAssemblyOccurrenceTreeObject)
 			{
 				cadEntity = treeObject.DataObject as ICadEntity;
 			}
@@ -265,28 +266,28 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 			return list ?? new List<IFingerprintBasedArgs>(0);
 		}
 
-		protected virtual ICoreFingerprint GetComponentSignature(Selmevex.Core.Component.UI.Interfaces.DataObjects.ITreeObject treeObject)
+		protected virtual ICoreFingerprint GetComponentSignature(ITreeObject treeObject)
 		{
 			return treeObject != null && treeObject.Component != null ? treeObject.Component.Fingerprint : null;
 		}
 
-		private static Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType MapRestructureAction(ERestructureAction restructureAction)
+		private static RestructureType MapRestructureAction(ERestructureAction restructureAction)
 		{
 			switch (restructureAction)
 			{
 				case ERestructureAction.MoveInstanceToAssembly:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.Move;
+					return RestructureType.Move;
 				case ERestructureAction.CopyInstanceToAssembly:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.Copy;
+					return RestructureType.Copy;
 				case ERestructureAction.CreateInstance:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.Add;
+					return RestructureType.Add;
 
 				case ERestructureAction.CopyPart:
 				case ERestructureAction.CopyAssembly:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.DeepCopy;
+					return RestructureType.DeepCopy;
 
 				default:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.RestructureType.None;
+					return RestructureType.None;
 			}
 		}
 	}
@@ -539,31 +540,31 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 				case ECadCommandType.SetAssemblyStateComponentAttributesAttribute:
 				case ECadCommandType.SetAssemblyStateInstanceAttributes:
 				case ECadCommandType.SetAssemblyStateInstanceAttributesAttribute:
-					return (int)Selmevex.Core.Component.UI.Interfaces.DataObjects.ExplorerImages.SetAttributesSticker;
+					return (int)ExplorerImages.SetAttributesSticker;
 				// Set Suppression
 				case ECadCommandType.SetAssemblyStateSuppression:
-					return (int)Selmevex.Core.Component.UI.Interfaces.DataObjects.ExplorerImages.SuppressSticker;
+					return (int)ExplorerImages.SuppressSticker;
 				// Set Representation
 				case ECadCommandType.SetAssemblyStateRepresentation:
-					return (int)Selmevex.Core.Component.UI.Interfaces.DataObjects.ExplorerImages.ExplicitSticker;
+					return (int)ExplorerImages.ExplicitSticker;
 				// Reorganize Command
 				case ECadCommandType.RestructureProductInstanceComponents:
-					return (int)Selmevex.Core.Component.UI.Interfaces.DataObjects.ExplorerImages.ReorganizeSticker;
+					return (int)ExplorerImages.ReorganizeSticker;
 				// Replace Command
 				case ECadCommandType.ReplaceAssemblyComponentWithPart:
 				case ECadCommandType.ReplaceAssemblyComponentWithAssembly:
-					return (int)Selmevex.Core.Component.UI.Interfaces.DataObjects.ExplorerImages.ReplaceSticker;
+					return (int)ExplorerImages.ReplaceSticker;
 				// Rename Command
 				case ECadCommandType.SetComponentNames:
 				case ECadCommandType.SetComponentNamesAttribute:
 				case ECadCommandType.SetInstanceNames:
-					return (int)Selmevex.Core.Component.UI.Interfaces.DataObjects.ExplorerImages.RenameSticker;
+					return (int)ExplorerImages.RenameSticker;
 			}
 
 			throw new ArgumentOutOfRangeException(nameof(commandType));
 		}
 
-		public static Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags GetActionFlagFromCommandType(ECadCommandType commandType)
+		public static ActionFlags GetActionFlagFromCommandType(ECadCommandType commandType)
 		{
 			switch (commandType)
 			{
@@ -571,31 +572,31 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 				case ECadCommandType.SetAssemblyStateComponentAttributes:
 				case ECadCommandType.SetAssemblyStateInstanceAttributes:
 				case ECadCommandType.SetAssemblyStateInstanceAttributesAttribute:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.SetAttributes;
+					return ActionFlags.SetAttributes;
 				case ECadCommandType.SetAssemblyStateComponentAttributesAttribute:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.SetAttributes;
+					return ActionFlags.SetAttributes;
 				// Replace Command
 				case ECadCommandType.ReplaceAssemblyComponentWithPart:
 				case ECadCommandType.ReplaceAssemblyComponentWithAssembly:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.Replace;
+					return ActionFlags.Replace;
 				// Reorganize Command
 				case ECadCommandType.RestructureProduct:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.Reorganize;
+					return ActionFlags.Reorganize;
 				// Representation Command
 				case ECadCommandType.SetAssemblyStateRepresentation:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.SetRepresentation;
+					return ActionFlags.SetRepresentation;
 				// Suppress Command
 				case ECadCommandType.SetAssemblyStateSuppression:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.Suppress;
+					return ActionFlags.Suppress;
 				// Rename Command
 				case ECadCommandType.SetComponentNames:
 				case ECadCommandType.SetComponentNamesAttribute:
 				case ECadCommandType.SetInstanceNames:
 				case ECadCommandType.SetComponentAllowedStates:
-					return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.None;
+					return ActionFlags.None;
 			}
 
-			return Selmevex.Core.Component.UI.Interfaces.DataObjects.ActionFlags.None;
+			return ActionFlags.None;
 		}
 	}
 }

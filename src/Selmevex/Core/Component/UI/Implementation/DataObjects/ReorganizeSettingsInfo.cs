@@ -149,7 +149,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
                 {
                     var sourceInstance = sourceOccurrence.Instance;
                     var targetAssembly = targetObject.Component as ICadAssembly;
-                    var sourceParent = product.EntityById(((ICadOccurrence) sourceOccurrence).Parent.Id) as ICadComponentOccurrence;
+                    var sourceParent = product.EntityById(sourceOccurrence.Parent.Id) as ICadComponentOccurrence;
                     restructureSettingsValid = sourceInstance != null &&
                                                 targetAssembly != null &&
                                                 sourceParent != null &&

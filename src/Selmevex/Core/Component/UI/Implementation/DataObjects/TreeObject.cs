@@ -6,7 +6,6 @@ using Selmevex.Core.Component.UI.Implementation.DataObjects.Selection;
 using Selmevex.Core.Component.UI.Interfaces.DataObjects;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
-using EntityType = Selmevex.Core.Framework.Utility.EntityType;
 using Selmevex.Core.Framework.Utility;
 
 #endregion
@@ -165,8 +164,8 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects {
         }
 
         private static double ComputeAssemblyMaxPartSizeRecursive(ICadEntity entity, double currentMax) {
-            if (entity is ICadPartOccurrence) {
-                return ComputeAssemblyMaxPartSizeRecursive((entity as ICadPartOccurrence).ReferencedPart, currentMax);
+            if (entity is ICadPartOccurrence partOccurrence) {
+                return ComputeAssemblyMaxPartSizeRecursive(partOccurrence.ReferencedPart, currentMax);
             }
             var part = entity as ICadPart;
             if (part != null) {

@@ -244,22 +244,22 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 
         public IEnumerable<int> GetVisibleOccurrenceIds()
         {
-            return this.treeData.Cast<ITreeObject>().Where(treeObject => treeObject.Visibility == EHideFlag.Visible).Select(treeObject => treeObject.ID);
+            return this.treeData.Where(treeObject => treeObject.Visibility == EHideFlag.Visible).Select(treeObject => treeObject.ID);
         }
 
         public IEnumerable<int> GetPartialOccurrenceIds()
         {
-            return this.treeData.Cast<ITreeObject>().Where(treeObject => treeObject.Visibility == EHideFlag.Partial).Select(treeObject => treeObject.ID);
+            return this.treeData.Where(treeObject => treeObject.Visibility == EHideFlag.Partial).Select(treeObject => treeObject.ID);
         }
 
         public IEnumerable<int> GetHiddenOccurrenceIds()
         {
-            return this.treeData.Cast<ITreeObject>().Where(treeObject => treeObject.Visibility == EHideFlag.Hidden).Select(treeObject => treeObject.ID);
+            return this.treeData.Where(treeObject => treeObject.Visibility == EHideFlag.Hidden).Select(treeObject => treeObject.ID);
         }
 
         public IEnumerable<int> GetVisibleOrPartiallyVisiblePartOccurrenceIdsOrGdtOccurrenceIdsOrSupplementalGeometryOccurrenceIds()
         {
-            return this.treeData.Cast<ITreeObject>().Where(treeObject =>
+            return this.treeData.Where(treeObject =>
                     (treeObject.Visibility != EHideFlag.Hidden &&
                     treeObject.CadEntityType == EntityType.PartOccurrence)
                     || treeObject.CadEntityType == EntityType.AssemblyGdtOccurrence
@@ -270,12 +270,12 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 
         public IEnumerable<Tuple<ICadComponentOccurrence, EHideFlag>> GetPartOccurrenceVisibility()
         {
-            return this.treeData.Cast<ITreeObject>().Where(treeObject => treeObject.CadEntityType == EntityType.PartOccurrence).Select(treeObject => new Tuple<ICadComponentOccurrence, EHideFlag>(treeObject.Occurrence, treeObject.Visibility));
+            return this.treeData.Where(treeObject => treeObject.CadEntityType == EntityType.PartOccurrence).Select(treeObject => new Tuple<ICadComponentOccurrence, EHideFlag>(treeObject.Occurrence, treeObject.Visibility));
         }
 
         public IEnumerable<ICadChildOccurrence> GetVisibleChildOccurrences()
         {
-            return this.treeData.Cast<ITreeObject>()
+            return this.treeData
                 .Select(treeObject => new { treeObject, et = treeObject.CadEntityType })
                 .Where(x => (x.et == EntityType.AssemblyGdtOccurrence || x.et == EntityType.AssemblySuppleObject) && x.treeObject.Visibility == EHideFlag.Visible)
                 .Select(x => (ICadChildOccurrence)x.treeObject.DataObject);
@@ -495,7 +495,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
                                     this.AddTreeObject(folder);
                                 }
 
-                                to = new Implementation.DataObjects.ViewTreeObject(folder, vo, this.uiSyncObject);
+                                to = new ViewTreeObject(folder, vo, this.uiSyncObject);
                             }
                             else
                             {

@@ -343,8 +343,7 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
 			List<ISelectedItem> itemsToRemove = new List<ISelectedItem>();
 			foreach (int entityIdToRemove in entityIdsToRemove)
 			{
-				int id = entityIdToRemove;
-				itemsToRemove.AddRange(fastSelectedItems.Keys.Where(i => i.EntityId == id));
+				itemsToRemove.AddRange(fastSelectedItems.Keys.Where(i => i.EntityId == entityIdToRemove));
 			}
 
 			foreach (var itemToRemove in itemsToRemove)
