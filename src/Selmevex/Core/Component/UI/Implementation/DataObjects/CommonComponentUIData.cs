@@ -570,10 +570,9 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects
 			{
 				// Attribute Set Commands
 				case ECadCommandType.SetAssemblyStateComponentAttributes:
+				case ECadCommandType.SetAssemblyStateComponentAttributesAttribute:
 				case ECadCommandType.SetAssemblyStateInstanceAttributes:
 				case ECadCommandType.SetAssemblyStateInstanceAttributesAttribute:
-					return ActionFlags.SetAttributes;
-				case ECadCommandType.SetAssemblyStateComponentAttributesAttribute:
 					return ActionFlags.SetAttributes;
 				// Replace Command
 				case ECadCommandType.ReplaceAssemblyComponentWithPart:
